@@ -15,7 +15,6 @@ namespace Settings
 
         public SettingsForm()
         {
-            Text = "FTR Settings";
             for (int i = 0; i < boxes.Length; i++)
             {
                 Controls.Add(new Label { Text = Clients[i / 3] + " " + Fields[i % 3], Left = 10, Top = 13 + 30 * i, Width = 120 });

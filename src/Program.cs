@@ -36,7 +36,7 @@ namespace FTR
                     var xml = doc.Root;
                     // All three values must be present before a client is built; any missing
                     // element routes to the reconfigure message instead.
-                    if(xml.Element("utorrent").Element("username") != null && xml.Element("utorrent").Element("password") != null && xml.Element("utorrent").Element("address") != null)
+                    if(xml.Element("utorrent")?.Element("username") != null && xml.Element("utorrent").Element("password") != null && xml.Element("utorrent").Element("address") != null)
                     {
                         
                         string username;
@@ -85,7 +85,7 @@ namespace FTR
                     Console.WriteLine("Bittorrent was detected");
                     Console.WriteLine();
                     var xml = doc.Root;
-                    if (xml.Element("bittorrent").Element("username") != null && xml.Element("bittorrent").Element("password") != null && xml.Element("bittorrent").Element("address") != null)
+                    if (xml.Element("bittorrent")?.Element("username") != null && xml.Element("bittorrent").Element("password") != null && xml.Element("bittorrent").Element("address") != null)
                     {
                         string username;
                         string password;
@@ -124,7 +124,7 @@ namespace FTR
                 Console.Write("Settings file not found. Please configure settings.");
                 // Without a settings file nothing else runs; the settings program is started so
                 // the file can be created.
-                Process.Start("Settings.exe");
+                Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.exe"));
                 Console.ReadKey();
                 
             }

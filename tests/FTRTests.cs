@@ -7,7 +7,7 @@ using Xunit;
 
 namespace FTR.Tests
 {
-    // Runs FTR.exe with mono from its own folder, the stand-in playing uTorrent or BitTorrent.
+    // Runs FTR.exe with mono, the stand-in playing uTorrent or BitTorrent.
     public class FTRTests
     {
         static readonly string Folder = AppDomain.CurrentDomain.BaseDirectory + "/";
@@ -67,9 +67,10 @@ namespace FTR.Tests
         [Fact]
         public void IncompleteSettingsOrNoClientRemoveNothing()
         {
-            var (output, removed) = RunWithClient("uTorrent", "['A', 1, 'Done', 9, 1000, 9]", SettingsXml.Replace("<username>u</username>", ""));
+            var (output, removed) = RunWithClient("uTorrent", "['A', 1, 'Done', 9, 1000, 9]", SettingsXml.Replace("utorrent>", "x>"));
             Assert.Contains("problem with your uTorrent settings", output);
             Assert.Equal("", removed);
+            Assert.Contains("problem with your settings", RunWithClient("BitTorrent", "", SettingsXml.Replace("bittorrent>", "x>")).Item1);
             Assert.Equal("Did not detect uTorrent.\nDid not detect Bittorrent.\n", RunFTR(SettingsXml));
         }
 
@@ -77,7 +78,7 @@ namespace FTR.Tests
         public void WithoutSettingsXmlFTRStartsSettings()
         {
             File.Delete(Folder + "Settings.xml");
-            var ftr = Start("mono", "FTR.exe");
+            var ftr = Start("sh", $"-c 'cd / && mono {Folder}FTR.exe'");
             ftr.WaitForExit();
             var pkill = Process.Start("pkill", "-f Settings[.]exe");
             pkill.WaitForExit();

@@ -9,7 +9,6 @@ using System.Web.Script.Serialization;
 
 namespace UTorrentAPI
 {
-    // In the order a torrent's status bits are read: error 16, checking 2, paused 32, started 1, queued 64.
     public enum Status { Error, Checking, Paused, Started, Queued, FinishedorStopped }
 
     public enum TorrentRemovalOptions { TorrentFileAndData }
@@ -66,10 +65,7 @@ namespace UTorrentAPI
             }
         }
 
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
-        }
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public void Remove(Torrent torrent, TorrentRemovalOptions options)
         {
