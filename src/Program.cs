@@ -47,7 +47,6 @@ namespace FTR
                         password = (string)xml.Element("utorrent").Element("password");
                         url = (string)xml.Element("utorrent").Element("address");
                         Uri baseUri = new Uri(url);
-                        Uri baseApiUri = new Uri(url);
                         var client = new UTorrentClient(baseUri, username, password, 1000000L);
                         foreach(var torrent in client.Torrents)
                         {
@@ -94,7 +93,6 @@ namespace FTR
                         password = (string)xml.Element("bittorrent").Element("password");
                         url = (string)xml.Element("bittorrent").Element("address");
                         Uri baseUri = new Uri(url);
-                        Uri baseApiUri = new Uri(url);
                         var client = new UTorrentClient(baseUri, username, password, 1000000L);
                         foreach(var torrent in client.Torrents)
                         {
