@@ -24,8 +24,8 @@ namespace FTR
                 
                 // Process names are matched without the ".exe" extension, so this finds any
                 // running instance.
-                Process[] localByName = Process.GetProcessesByName("uTorrent");
-                if(localByName.Length == 0)
+                Process[] uTorrentProcesses = Process.GetProcessesByName("uTorrent");
+                if(uTorrentProcesses.Length == 0)
                 {
                     Console.WriteLine("Did not detect uTorrent.");
                 }
@@ -74,8 +74,8 @@ namespace FTR
                 }
                 // Checked independently of the uTorrent result, so both clients are handled when
                 // both are running.
-                Process[] localByNameTwo = Process.GetProcessesByName("BitTorrent");
-                if (localByNameTwo.Length == 0)
+                Process[] bitTorrentProcesses = Process.GetProcessesByName("BitTorrent");
+                if (bitTorrentProcesses.Length == 0)
                 {
                     Console.WriteLine("Did not detect Bittorrent.");
                 }
